@@ -98,6 +98,7 @@ namespace bravelia.Logging {
             // Each call adds another appender to the root, so calling this method twice prints
             // every event twice.
             logger.AddAppender(appender);
+            hierarchy.Configured = true;
         }
 
         /// <summary>

@@ -145,3 +145,31 @@ namespace bravelia.Comm.CAN
     }
 
 }
+
+namespace bravelia.Comm.CAN
+{
+    public enum CANStandard
+    {
+        CAN20AB,
+        CANFD
+    }
+
+    /// <summary>Nominal bit rate in bit/s.</summary>
+    public enum CANBaudrate
+    {
+        NotSet = 0,
+        Baud125k = 125000,
+        Baud250k = 250000,
+        Baud500k = 500000,
+        Baud1M = 1000000
+    }
+
+    /// <summary>CAN FD data-phase bit rate in bit/s.</summary>
+    public enum CANFDBaudrate
+    {
+        NotUsed = 0,
+        Baud2M = 2000000,
+        Baud4M = 4000000,
+        Baud5M = 5000000
+    }
+}

@@ -17,9 +17,9 @@ namespace bravelia.Comm.CAN
         /// </summary>
         private const int mRawFrame29BitMin = 64;
 
-        private const string mCSVFormat = "{0};\"{1}\";\"{2}\";{3};\"{4}\";\"{5}\"";
+        internal const string mCSVFormat = "{0};\"{1}\";\"{2}\";{3};\"{4}\";\"{5}\"";
 
-        private const string mClpFormat = "{0}\t{1}\t{2}\t{3}\t{4}\t{5}";
+        internal const string mClpFormat = "{0}\t{1}\t{2}\t{3}\t{4}\t{5}";
 
         public string BusID;
 

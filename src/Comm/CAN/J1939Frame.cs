@@ -5,9 +5,9 @@ namespace bravelia.Comm.CAN
     /// </summary>
     public sealed class J1939Frame : CANFrame
     {
-        private const string mCSVFormat = "{0};\"{1}\";\"{2}\";{3};{4};\"{5}\";{6};{7};{8};{9};\"{10}\";\"{11}\"";
+        private new const string mCSVFormat = "{0};\"{1}\";\"{2}\";{3};{4};\"{5}\";{6};{7};{8};{9};\"{10}\";\"{11}\"";
 
-        private const string mClpFormat = "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}";
+        private new const string mClpFormat = "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}";
 
         //
         // Field		Bits	Description
@@ -111,5 +111,17 @@ namespace bravelia.Comm.CAN
 
         internal static byte getSourceAddress(uint id)
             => (byte)(id & 0xFF);
+    }
+}
+
+namespace bravelia.Comm.CAN
+{
+    /// <summary>
+    /// PDU1: PDU specific is a destination address; PDU2 (PDU format 240 and up): a group extension.
+    /// </summary>
+    public enum J1939PDUFormat
+    {
+        PDU1,
+        PDU2
     }
 }

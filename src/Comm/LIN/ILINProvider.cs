@@ -1,0 +1,9 @@
+namespace bravelia.Comm.LIN
+{
+    /// <summary>
+    /// A LIN frame provider.
+    /// </summary>
+    public interface ILINProvider : IFrameProvider<LINEventArgs>
+    {
+    }
+}
