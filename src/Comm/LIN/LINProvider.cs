@@ -127,12 +127,6 @@ namespace bravelia.Comm.LIN
                                     catch { }
                         }
                     }
-                    foreach (var item in workList)
-                    {
-                        LINFrameQueue.Instance.enqueueFrame(item, this);
-                        if (!item.IsMasterFrame)
-                            mMsgTransferred++;
-                    }
                 }
             }
         }
