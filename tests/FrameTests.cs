@@ -37,6 +37,10 @@ namespace bravelia.Tests
             Assert.Equal(6, frame.Priority);
             Assert.Equal(J1939PDUFormat.PDU2, frame.PDUFormat);
             Assert.Equal(0xFEF1u, frame.PGN);
+            // PDU1: the PDU specific byte is a destination address and not part of the PGN.
+            var request = new J1939Frame(new CANFrame(ref bus, 0x98EA21F9, new byte[] { 0 }, false));
+            Assert.Equal(J1939PDUFormat.PDU1, request.PDUFormat);
+            Assert.Equal(0xEA00u, request.PGN);
 
             int decimals = Settings.Default.LogTimeDecimalCount;
             try

@@ -32,8 +32,10 @@ namespace bravelia.Logging {
             ILog logger;
             // On a cache hit no new log4net logger is requested. On a miss the chained assignment
             // stores the new wrapper and returns it in one step.
-            if(!mLoggers.TryGetValue(typeName, out logger)) {
-                mLoggers[typeName] = logger = new LogManager(log4net.LogManager.GetLogger(type));
+            lock(mLoggers) {
+                if(!mLoggers.TryGetValue(typeName, out logger)) {
+                    mLoggers[typeName] = logger = new LogManager(log4net.LogManager.GetLogger(type));
+                }
             }
             return logger;
         }

@@ -21,7 +21,7 @@ namespace bravelia.Comm.CAN
         public override string LogFileCSVHeader => "Time[s];Source;ID;Len;Data;ASCII";
 
         /// <summary>Gets the inst.</summary>
-        public static CANFrameQueue Instance => mInstance ?? (mInstance = new CANFrameQueue());
+        public static CANFrameQueue Instance => System.Threading.LazyInitializer.EnsureInitialized(ref mInstance);
 
         /// <summary>Gets the frameDict.</summary>
         public CANFrameDict FrameDict    

@@ -97,12 +97,10 @@ namespace bravelia.Comm.CAN
             // returned. E.g. 250000 bits over 2 s gives 125000 bit/s.
             if (timeSinceLastQuery > 1)
             {
-                mBitsPerSec = (double)this.mBitsTransferred / timeSinceLastQuery;
-                mMsgPerSec = (int)Math.Round(this.mMsgTransferred / timeSinceLastQuery);
                 // Counters reset along with the time reference, so each window measures only its
                 // own traffic.
-                mMsgTransferred = 0;
-                mBitsTransferred = 0;
+                mBitsPerSec = (double)Interlocked.Exchange(ref this.mBitsTransferred, 0) / timeSinceLastQuery;
+                mMsgPerSec = (int)Math.Round(Interlocked.Exchange(ref this.mMsgTransferred, 0) / timeSinceLastQuery);
                 this.mLastBusloadQuery = ticks;                
             }
 
@@ -112,8 +110,8 @@ namespace bravelia.Comm.CAN
 
         protected int hasSent(CANFrame frame)
         {
-            mMsgTransferred++;
-            mBitsTransferred += frame.getRawFrameLength();
+            Interlocked.Increment(ref mMsgTransferred);
+            Interlocked.Add(ref mBitsTransferred, frame.getRawFrameLength());
             CANFrameQueue.Instance.enqueueFrame(frame, this);
             return frame.Data.Length;
         }        
@@ -163,8 +161,8 @@ namespace bravelia.Comm.CAN
                     // Only frames that are not master frames are added to the bus load counters.
                     if (!frame.IsMasterFrame)
                     {
-                        mMsgTransferred++;
-                        mBitsTransferred += frame.getRawFrameLength();
+                        Interlocked.Increment(ref mMsgTransferred);
+                        Interlocked.Add(ref mBitsTransferred, frame.getRawFrameLength());
                     }
                 }
 
@@ -305,7 +303,7 @@ namespace bravelia.Comm.CAN
         {
             byte dlc = (byte)length;
 
-            if (dlc > MAX_DLC)
+            if (length > MAX_DLC)
             {
                 if (length <= 12)
                     dlc = 9;

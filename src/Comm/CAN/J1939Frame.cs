@@ -32,7 +32,7 @@ namespace bravelia.Comm.CAN
         private const int BITPOS_PS = 8;
         private const int MASK_PRIO = 7;
         /// <summary>
-        /// 18 bits (0x3FFFF) taken from bit 8: EDP, DP, PF and PS together.
+        /// 18 bits (0x3FFFF) taken from bit 8: EDP, DP, PF and PS together (PS in PDU2 only).
         /// </summary>
         private const int MASK_PGN = 262143;
         // Ranges of the leftmost byte of the PDU format
@@ -107,7 +107,7 @@ namespace bravelia.Comm.CAN
             => (byte)((id >> BITPOS_PS) & 0xFF);
 
         internal static uint getPGN(uint id)
-            => (id >> BITPOS_PS) & MASK_PGN;
+            => (id >> BITPOS_PS) & ((getPDUFormat(id) == J1939PDUFormat.PDU1) ? (MASK_PGN & ~0xFFu) : MASK_PGN);
 
         internal static byte getSourceAddress(uint id)
             => (byte)(id & 0xFF);

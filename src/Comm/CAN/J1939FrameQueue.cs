@@ -18,7 +18,7 @@ namespace bravelia.Comm.CAN
         public override string LogFileCSVHeader => "Time[s];Source;ID;Prio;DP;Format;SA/GE;PGN;SA;Len;Payload;ASCII";
 
         /// <summary>Gets the inst.</summary>
-        public static J1939FrameQueue Instance => mInstance ?? (mInstance = new J1939FrameQueue());
+        public static J1939FrameQueue Instance => System.Threading.LazyInitializer.EnsureInitialized(ref mInstance);
 
         /// <summary>Enqueues the frame.</summary>
         /// <param name="frame">The frame.</param>

@@ -5,7 +5,7 @@ namespace bravelia.Comm.LIN
 
     /// <summary>
     /// Process-wide LIN frame log that also keeps the latest frame per bus and ID for display;
-    /// Instance is created lazily without a lock.
+    /// Instance is created lazily, once even when threads ask for it together.
     /// </summary>
     public sealed class LINFrameQueue : FrameQueue<LINFrame>
     {
@@ -22,7 +22,7 @@ namespace bravelia.Comm.LIN
         public override string LogFileCSVHeader => "Time[s];Source;ID;Len;Data;ASCII";
 
         /// <summary>Gets the inst.</summary>
-        public static LINFrameQueue Instance => mInstance ?? (mInstance = new LINFrameQueue());
+        public static LINFrameQueue Instance => System.Threading.LazyInitializer.EnsureInitialized(ref mInstance);
 
         /// <summary>Gets the frameDict.</summary>
         public LINFrameDict FrameDict

@@ -41,7 +41,7 @@ namespace bravelia.Comm.LIN
         {
             // Counts every sent frame, whereas the receive loop counts only frames that are not
             // master frames.
-            mMsgTransferred++;
+            Interlocked.Increment(ref mMsgTransferred);
             LINFrameQueue.Instance.enqueueFrame(frame, this);
             return frame.Data.Length;
         }
@@ -62,7 +62,7 @@ namespace bravelia.Comm.LIN
                 {
                     LINFrameQueue.Instance.enqueueFrame(frame, this);
                     if (!frame.IsMasterFrame)
-                        mMsgTransferred++;
+                        Interlocked.Increment(ref mMsgTransferred);
                     receivedFrames.Add(frame);
                 }
 
