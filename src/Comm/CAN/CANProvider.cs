@@ -99,7 +99,7 @@ namespace bravelia.Comm.CAN
             {
                 // Counters reset along with the time reference, so each window measures only its
                 // own traffic.
-                mBitsPerSec = (double)Interlocked.Exchange(ref this.mBitsTransferred, 0) / timeSinceLastQuery;
+                mBitsPerSec = Interlocked.Exchange(ref this.mBitsTransferred, 0) / timeSinceLastQuery;
                 mMsgPerSec = (int)Math.Round(Interlocked.Exchange(ref this.mMsgTransferred, 0) / timeSinceLastQuery);
                 this.mLastBusloadQuery = ticks;                
             }
@@ -135,9 +135,7 @@ namespace bravelia.Comm.CAN
                 Buffer.BlockCopy(data, 0, payload, 0, data.Length);
             }
 
-            uint _canID = canID & CAN_ID_LIBRARY_VALID_MASK;
-
-            if (payload.Length != send(_canID, payload, sendAsCAN20))
+            if (payload.Length != send(canID & CAN_ID_LIBRARY_VALID_MASK, payload, sendAsCAN20))
                 return 0;
             else
                 return data.Length;
@@ -260,10 +258,8 @@ namespace bravelia.Comm.CAN
             => $"{(canID & CAN_EXT_ID_MASK):X}{((canID & CAN_EXT_FLAG) > 0 ? "(X)" : string.Empty)}";
 
         /// <summary>
-        /// Increased IDs Strings
+        /// Joins two IDs as "ID1/ID2", e.g. 0x100 and 0x80000200 give "100/200(X)".
         /// </summary>
-        /// <param name="Id">The ID</param>
-        /// <returns></returns>
         public static string toCANIDPairString(uint canID1, uint canID2)
         {
             return toCANIDString(canID1) + "/" + toCANIDString(canID2);
@@ -280,17 +276,17 @@ namespace bravelia.Comm.CAN
         /// </returns>
         public static int CANIDSort(uint a, uint b)
         {
-            uint a1 = (a & ~CAN_EXT_FLAG);
-            uint a2 = (b & ~CAN_EXT_FLAG);
+            uint valueA = a & ~CAN_EXT_FLAG;
+            uint valueB = b & ~CAN_EXT_FLAG;
 
-            bool a3 = (a & CAN_EXT_FLAG) != 0;
-            bool a4 = (b & CAN_EXT_FLAG) != 0;
+            bool isExtendedA = (a & CAN_EXT_FLAG) != 0;
+            bool isExtendedB = (b & CAN_EXT_FLAG) != 0;
 
             // Orders by ID value first; with equal values a standard ID sorts before an extended
             // one.
-            int cmp = a1.CompareTo(a2);
+            int cmp = valueA.CompareTo(valueB);
             if (cmp == 0)
-                cmp = a3.CompareTo(a4);
+                cmp = isExtendedA.CompareTo(isExtendedB);
             return cmp;
         }
 
