@@ -88,12 +88,8 @@ namespace bravelia.Comm.CAN
         [System.ComponentModel.DefaultValue(null)]
         public string COMPort = null;
 
-        /// <summary>
-        /// The default must match DEFAULT_COMPORT_CFG so the serializer leaves an unchanged value
-        /// out of the XML.
-        /// </summary>
         [System.Xml.Serialization.XmlAttribute]
-        [System.ComponentModel.DefaultValue("9600,8,N,1")]
+        [System.ComponentModel.DefaultValue(DEFAULT_COMPORT_CFG)]
         public string COMPortConfig = DEFAULT_COMPORT_CFG;
 
         [System.Xml.Serialization.XmlAttribute]

@@ -32,9 +32,9 @@ namespace bravelia.Comm.CAN
         private const int BITPOS_PS = 8;
         private const int MASK_PRIO = 7;
         /// <summary>
-        /// 18 bits (0x3FFFF) taken from bit 8: EDP, DP, PF and PS together (PS in PDU2 only).
+        /// 18 bits taken from bit 8: EDP, DP, PF and PS together (PS in PDU2 only).
         /// </summary>
-        private const int MASK_PGN = 262143;
+        private const int MASK_PGN = 0x3FFFF;
         // Ranges of the leftmost byte of the PDU format
         private const byte PDU_FMT_DELIMITER = 240;
         private const int INVALID_ADDRESS = 254;    /* Null source address */
@@ -79,7 +79,7 @@ namespace bravelia.Comm.CAN
             {
             getTimeStr(),
             BusID,
-            (ID & 0x1FFFFFFF).ToString("X"),
+            (ID & CANProvider.CAN_EXT_ID_MASK).ToString("X"),
             Priority,
             DataPage,
             PDUFormat,
