@@ -64,8 +64,7 @@ namespace bravelia.Logging {
         public static void addColoredConsoleAppender() {
             // The cast throws if the default repository is not a log4net Hierarchy. Attaching to
             // its root makes every logger's events reach this appender.
-            var hierarchy = ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository());
-            var logger = hierarchy.Root;
+            var hierarchy = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
             var appender = new ManagedColoredConsoleAppender();
             // Prints the date, then the level left-aligned and padded to five characters, then the
             // message.
@@ -99,7 +98,7 @@ namespace bravelia.Logging {
 
             // Each call adds another appender to the root, so calling this method twice prints
             // every event twice.
-            logger.AddAppender(appender);
+            hierarchy.Root.AddAppender(appender);
             hierarchy.Configured = true;
         }
 

@@ -121,7 +121,7 @@ namespace bravelia.Comm.LIN
                                 foreach (var act in generalHandlers)
                                     try { act(this, e); }
                                     catch { }
-                            if (mNotifyHandlerDict.TryGetValue((uint)item.ID, out var handlers))
+                            if (mNotifyHandlerDict.TryGetValue(item.ID, out var handlers))
                                 foreach (var act in handlers)
                                     try { act(this, e); }
                                     catch { }
